@@ -1,0 +1,14 @@
+using System;
+
+namespace POS.SerialPort.ACS
+{
+    public static class ACSFactory
+    { 
+        public static BaseACS GetACS(string acsName)
+        {
+            Type type = Type.GetType(String.Format("POS.SerialPort.ACS.{0}",acsName));
+            var obj = System.Activator.CreateInstance(type);
+            return obj as BaseACS;
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using CefSharp;
+using CefSharp.WinForms;
+using System.Windows.Forms;
+using lanrilin.Browser;
+using lanrilin.Controls;
+using lanrilin.Python;
+
+namespace lanrilin
+{
+    public class BrowserPopup : BrowserBase
+    {
+        static string address = "https://www.baidu.com/";
+        public BrowserPopup(Form form) : base(form, address)
+        {
+            browser.ConsoleMessage += DoConsoleMessage;
+            browser.JavascriptMessageReceived += DoJavascriptMessage;
+            browser.FrameLoadEnd += Browser_FrameLoadEnd;
+            browser.Load(address);
+        }
+
+        void Browser_FrameLoadEnd(object sender, FrameLoadEndEventArgs e)
+        {
+        }
+
+        public static void DoConsoleMessage(object sender, ConsoleMessageEventArgs e)
+        {
+            string message = string.Format("{0} [{1}] {2} => {3}", e.Source, e.Level, e.Line, e.Message);
+            Log.WriterNormalLog(message);
+        }
+
+        public static void DoJavascriptMessage(object sender, JavascriptMessageReceivedEventArgs e)
+        {
+            string message = string.Format("{0} => {1} {2}", e.Browser, e.Frame.Name, e.Message);
+            Log.WriterNormalLog(message);
+        }
+    }
+}
