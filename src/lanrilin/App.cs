@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Windows.Forms;
 using lanrilin.Browser;
 using lanrilin.Controls;
-using lanrilin.Custom;
 using lanrilin.EventHandlers;
 using AutoUpdaterDotNET;
 using Newtonsoft.Json;
@@ -65,6 +64,7 @@ namespace lanrilin
             Log.WriterNormalLog("登录画面初始加载......");
             browserShowObj = new BrowserShow(form);
             mainform = form;
+            popupObj = new BrowserPopup(new lanrilin.Popup.Frm_Popup());
             return browserShowObj.browser;
         }
 

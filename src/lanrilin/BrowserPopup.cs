@@ -3,7 +3,6 @@ using CefSharp.WinForms;
 using System.Windows.Forms;
 using lanrilin.Browser;
 using lanrilin.Controls;
-using lanrilin.Python;
 
 namespace lanrilin
 {

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using lanrilin.Browser;
 using lanrilin.Controls;
 using lanrilin.EventHandlers;
-using lanrilin.Python;
 
 namespace lanrilin
 {

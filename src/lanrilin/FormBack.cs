@@ -1,6 +1,4 @@
-using POS.Core.Controls;
 using POS.Core.Model;
-using POS.Core.Utilities;
 using System;
 using System.Drawing;
 using System.Windows.Forms;

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using CefSharp;
 using lanrilin.Browser;
 using lanrilin.Controls;
-using lanrilin.Python;
 
 namespace lanrilin
 {

@@ -49,7 +49,7 @@ namespace lanrilin
         public static readonly string Mac = NetworkConnection.GetMac();
         public static readonly string Version = System.Diagnostics.FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion;
 
-        static string updateDir = "https://" + (is_product ? "www." : "dev.") + "retailhub.example/POS/";
+        static string updateDir { get => App.Config.HttpUrl + "/POS/"; }
         public static string GetUpdateUrl()
         {
             Log.WriterNormalLog("版本更新URL取得：");

@@ -10,7 +10,6 @@ using POS.SerialPort;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using POS.Core.Model;
-using POS.Enum;
 using POS.SerialPort.Common;
 using lanrilin.Extensions;
 using lanrilin.Controls;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using POS.Core.Model;
 using Newtonsoft.Json;
-using BaseDataType;
 
 namespace lanrilin.Controls
 {

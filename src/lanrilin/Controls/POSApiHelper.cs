@@ -2,7 +2,6 @@ using POS.Core.Model;
 using System;
 using System.IO;
 using System.Data;
-using BaseDataType;
 using System.Collections.Specialized;
 using helper;
 
