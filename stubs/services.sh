@@ -8,8 +8,8 @@ run=${LANRILIN_RUN:-/tmp/lanrilin}
 export LANRILIN_BACKEND_DATA=${LANRILIN_BACKEND_DATA:-$run/backend}
 mkdir -p "$run" "$LANRILIN_BACKEND_DATA"
 if [ "${1:-}" = stop ]; then
-    [ -f "$run/pids" ] && kill $(cat "$run/pids") 2>/dev/null || true
-    rm -f "$run/pids"
+    cat "$run/pids" "$run"/*.pid 2>/dev/null | xargs -r kill 2>/dev/null || true
+    rm -f "$run/pids" "$run"/*.pid
     exit 0
 fi
 wait_port() { for _ in $(seq 50); do (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null && return 0; sleep 0.2; done; echo "port $1 did not open" >&2; return 1; }

@@ -95,13 +95,13 @@ namespace PrintCore
         }
 
         /// <summary>
-        /// Prints the image in the current row at its own size (its resolution gives that),
-        /// scaled down to the page's width if wider.
+        /// Prints the image in the current row at its own size (its resolution gives that; 96 dpi
+        /// when it has none, as Mono's new bitmaps), scaled down to the page's width if wider.
         /// </summary>
         public void PrintImage(Bitmap image, StringAlignment alignment)
         {
-            float w = image.Width * 72 / image.HorizontalResolution;
-            float h = image.Height * 72 / image.VerticalResolution;
+            float w = image.Width * 72 / (image.HorizontalResolution > 0 ? image.HorizontalResolution : 96);
+            float h = image.Height * 72 / (image.VerticalResolution > 0 ? image.VerticalResolution : 96);
             if (w > PageWidth)
             {
                 h = h * PageWidth / w;
