@@ -7,11 +7,11 @@
 set -e
 OUT="${LANRILIN_RAW_OUT:-/tmp/lanrilin-raw.bin}"
 
-if ! pgrep -x cupsd >/dev/null; then
+if ! lpstat -r 2>/dev/null | grep -q "scheduler is running"; then
     cupsd
 fi
 i=0
-until lpstat -r >/dev/null 2>&1; do
+until lpstat -r 2>/dev/null | grep -q "scheduler is running"; do
     i=$((i + 1))
     [ $i -lt 50 ] || { echo "cupsd did not start" >&2; exit 1; }
     sleep 0.2

@@ -35,6 +35,7 @@ namespace lanrilin.Browser
                 _instanceBrowser.ExecuteScriptAsync("localStorage.clear()");
                 ((System.ComponentModel.Component)_instanceBrowser).Dispose();
                 App.frmOnLine = null;
+                _instanceMainForm.InvokeOnUiThreadIfRequired(() => _instanceMainForm.Close());
             }
             catch (Exception ex)
             {
