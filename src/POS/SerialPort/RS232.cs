@@ -34,8 +34,7 @@ namespace POS.SerialPort
                 Parity = mParity,
                 StopBits = mStopbits,
                 RtsEnable = false,
-                DtrEnable = false,
-                ReceivedBytesThreshold = 1
+                DtrEnable = false
             };
             this.SerialPort.DataReceived += new System.IO.Ports.SerialDataReceivedEventHandler(electronicScale.CommDataReceived);
             this.SerialPort.ErrorReceived += new System.IO.Ports.SerialErrorReceivedEventHandler(onPortErrorReceived);

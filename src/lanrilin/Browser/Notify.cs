@@ -231,8 +231,8 @@ namespace lanrilin.Browser
 
                 Log.WriterNormalLog("clear data.db");
                 string fn_old = "data.db";
-                string file_new_old = string.Format("{0}\\" + fn_old, Application.StartupPath);
-                string file_new_bak = string.Format("{0}\\" + DateTime.Now.ToString("yyyyMMddHHmmssffff") + fn_old, Application.StartupPath);
+                string file_new_old = SQLiteHelper.FullPath;
+                string file_new_bak = SQLiteHelper.directory + DateTime.Now.ToString("yyyyMMddHHmmssffff") + fn_old;
                 File.Move(file_new_old, file_new_bak);
                 if (onsuccess != null)
                 {

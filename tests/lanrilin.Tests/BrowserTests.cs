@@ -1,0 +1,34 @@
+using System.IO;
+using CefSharp.WinForms;
+using Xunit;
+
+namespace lanrilin.Tests
+{
+    [Collection("program")]
+    public class BrowserTests
+    {
+        public BrowserTests(ProgramFixture program) { }
+
+        [Fact]
+        public void LocalSchemeServesBaseDirectoryFilesAndShowsTheErrorPageForMissingOnes()
+        {
+            ChromiumWebBrowser browser = App.browserShowObj.browser;
+            string address = browser.Address;
+            File.WriteAllText(Path.Combine(ProgramFixture.Dir, "scheme-test.html"), "<p>served locally</p>");
+            try
+            {
+                browser.Load(Configs.Scheme + "://" + Configs.DomainName + "/scheme-test.html?x=1");
+                ProgramFixture.Wait(() => browser.Html == "<p>served locally</p>");
+
+                browser.Load(Configs.LocalPosterDir + "missing.png");
+                ProgramFixture.Wait(() => browser.Html != null && browser.Html.Contains("打开系统首页"));
+                Assert.Contains("missing.png", browser.Html);
+            }
+            finally
+            {
+                File.Delete(Path.Combine(ProgramFixture.Dir, "scheme-test.html"));
+                browser.Load(address);
+            }
+        }
+    }
+}
