@@ -1,5 +1,7 @@
 using System.IO;
+using CefSharp;
 using CefSharp.WinForms;
+using lanrilin.Browser;
 using Xunit;
 
 namespace lanrilin.Tests
@@ -28,6 +30,29 @@ namespace lanrilin.Tests
             {
                 File.Delete(Path.Combine(ProgramFixture.Dir, "scheme-test.html"));
                 browser.Load(address);
+            }
+        }
+
+        [Fact]
+        public void DownloadsGoThroughTheDownloadHandler()
+        {
+            ChromiumWebBrowser browser = App.browserShowObj.browser;
+            var handler = (DownloadHandler)browser.DownloadHandler;
+            DownloadItem started = null, updated = null;
+            handler.OnBeforeDownloadFired += (sender, item) => started = item;
+            handler.OnDownloadUpdatedFired += (sender, item) => updated = item;
+            File.WriteAllText(Path.Combine(ProgramFixture.Dir, "report.csv"), "a,b");
+            try
+            {
+                browser.StartDownload(Configs.Scheme + "://" + Configs.DomainName + "/report.csv");
+                Assert.Equal("report.csv", started.SuggestedFileName);
+                Assert.True(updated.IsComplete);
+                Assert.Equal("a,b", File.ReadAllText(updated.FullPath));
+                File.Delete(updated.FullPath);
+            }
+            finally
+            {
+                File.Delete(Path.Combine(ProgramFixture.Dir, "report.csv"));
             }
         }
     }

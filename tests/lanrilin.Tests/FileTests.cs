@@ -5,7 +5,9 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using CefSharp;
+using CefSharp.WinForms;
 using lanrilin.Controls;
 using lanrilin.EventHandlers;
 using lanrilin.Files;
@@ -54,14 +56,15 @@ namespace lanrilin.Tests
         }
 
         [Fact]
-        public void SecondScreenAdsAreDownloadedAndTheirPagesWritten()
+        public void SecondScreenAdsAreDownloadedTheirPagesWrittenAndPlayedInTurn()
         {
             Assert.NotNull(App.browserBackObj);
-            DataTable ads = SQLiteHelper.ExecuteDataTable("select id, picture_path_pc from advertisements where is_deleted = 0");
+            DataTable ads = SQLiteHelper.ExecuteDataTable("select id, picture_path_pc, is_default from advertisements where is_deleted = 0");
             Assert.NotEmpty(ads.Rows);
             var ids = ads.Rows.Cast<DataRow>().Select(r => r[0].ToString()).ToList();
             foreach (string id in ids) Serve("ads/net-ad" + id + ".png", png);
-            program.Sqlite.ExecuteSql("update advertisements set picture_path_pc = '" + Backend + "/ads/net-ad' || id || '.png'");
+            // With show_ad unset (shown), the shop's own ads (is_default 0) are played.
+            program.Sqlite.ExecuteSql("update advertisements set is_default = 0, picture_path_pc = '" + Backend + "/ads/net-ad' || id || '.png'");
             try
             {
                 program.External.reloadAd();
@@ -71,10 +74,13 @@ namespace lanrilin.Tests
                     Assert.Equal(png, File.ReadAllBytes(Path.Combine(Configs.CacheDir, "net-ad" + id + ".png")));
                     Assert.Contains("src='net-ad" + id + ".png'", File.ReadAllText(Path.Combine(Configs.CacheDir, "net-ad" + id + ".html")));
                 }
+                var player = (ChromiumWebBrowser)App.frmBack.Controls.OfType<SplitContainer>().First().Panel1.Controls[0].Controls[0];
+                ProgramFixture.Wait(() => player.Address.Contains("net-ad" + ids[0] + ".html"));
+                ProgramFixture.Wait(() => player.Address.Contains("net-ad" + ids[1] + ".html"), 20);
             }
             finally
             {
-                foreach (DataRow row in ads.Rows) program.Sqlite.ExecuteSql("update advertisements set picture_path_pc = '" + row[1] + "' where id = " + row[0]);
+                foreach (DataRow row in ads.Rows) program.Sqlite.ExecuteSql("update advertisements set picture_path_pc = '" + row[1] + "', is_default = " + row[2] + " where id = " + row[0]);
                 foreach (string file in Directory.GetFiles(Configs.CacheDir, "net-ad*")) File.Delete(file);
                 program.External.reloadAd();
                 ProgramFixture.Wait(() => UserHelper.advert.ADItems.All(a => !a.Url.Contains("net-ad")));
