@@ -10,7 +10,7 @@ make -s -C "$here/native"
 bash "$here/services.sh"
 trap 'bash "$here/services.sh" stop' EXIT
 cp "$here/lanrilin.local.config" "$(dirname "$exe")/"
-export MONO_IOMAP=all LD_PRELOAD="$here/native/build/libptyshim.so"
+export MONO_IOMAP=all LD_PRELOAD="$here/native/build/libptyshim.so" MONO_REGISTRY_PATH=${LANRILIN_RUN:-/tmp/lanrilin}/registry
 # The card reader stand-in is plugged in while this file exists; speech goes to a WAV file when there is no sound card.
 export LANRILIN_CARD_FILE=${LANRILIN_CARD_FILE:-/tmp/lanrilin/card} LANRILIN_SPEECH_WAV=${LANRILIN_SPEECH_WAV:-}
 cd "$(dirname "$exe")"

@@ -168,7 +168,9 @@ namespace lanrilin.Tests
         public void MacVersionAndApiUrls()
         {
             Notify external = program.External;
-            Assert.Equal(Configs.Mac, external.getMac());
+            // The network card: the interface of the default route.
+            string card = File.ReadLines("/proc/net/route").Select(l => l.Split('\t')).First(f => f[1] == "00000000")[0];
+            Assert.Equal(File.ReadAllText("/sys/class/net/" + card + "/address").Trim().Replace(":", "").ToUpper(), external.getMac());
             Assert.Equal(Configs.Version, external.getVersion());
             Configs.is_product = false;
             try { Assert.Equal(Configs.Version + "(体验版)", external.getVersion()); }
