@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Windows.Forms;
 using lanrilin.Browser;
 using lanrilin.Controls;
 using Xunit;
@@ -21,6 +22,16 @@ namespace lanrilin.Tests
             Assert.IsType<SQLitePlugin>(program.Sqlite);
             Assert.Equal(Configs.Version, SQLiteHelper.GetSettingByKey("version"));
             Assert.True(File.Exists(Log.LogDirectory + DateTime.Today.ToString("yyyyMMdd") + ".log"));
+        }
+
+        [Fact]
+        public void TheLoadedMainPageCoversTheSplashLogo()
+        {
+            // No shop page beside the exe: the error page is what loads.
+            ProgramFixture.Wait(() => App.browserShowObj.browser.Html != null);
+            Control panel = App.browserShowObj.browser.Parent;
+            ProgramFixture.Wait(() => panel.Bounds == App.frmShow.ClientRectangle);
+            Assert.Equal(0, App.frmShow.Controls.GetChildIndex(panel));
         }
     }
 }

@@ -1,4 +1,6 @@
+using System.Windows.Forms;
 using CefSharp;
+using CefSharp.WinForms;
 using lanrilin.Controls;
 
 namespace lanrilin.EventHandlers
@@ -8,6 +10,19 @@ namespace lanrilin.EventHandlers
         public static void DoLoadingStateChanged(object sender, LoadingStateChangedEventArgs e)
         {
             Log.WriterNormalLog(string.Format("LoadingStateChanged => {0} IsLoading {1}", e.Browser.MainFrame.Url, e.IsLoading));
+            // 页面加载完成后显示浏览器所在的面板（盖住启动画面的logo）
+            var browser = sender as ChromiumWebBrowser;
+            if (!e.IsLoading && browser != null)
+            {
+                browser.InvokeOnUiThreadIfRequired(() =>
+                {
+                    if (browser.Parent != null)
+                    {
+                        browser.Parent.Dock = DockStyle.Fill;
+                        browser.Parent.BringToFront();
+                    }
+                });
+            }
         }
 
         public static void DoFrameLoadStart(object sender, FrameLoadStartEventArgs e)
