@@ -5,6 +5,8 @@
 //   the control's UI thread, raising LoadingStateChanged(true), FrameLoadStart, then FrameLoadEnd or LoadError,
 //   then LoadingStateChanged(false). What was shown is kept in Html (the body, or what LoadHtml gave).
 // - StartDownload(url) hands the address to DownloadHandler (see Download.cs).
+// - Closing: CloseBrowser or Dispose of a browser still inside a form closes that top-level form on its UI thread,
+//   as Chromium's default close does (no life-span handler); a form already closed or closing is left alone.
 using System;
 using System.IO;
 using System.Text;
@@ -121,7 +123,19 @@ namespace CefSharp.WinForms
 
         internal void Close()
         {
+            bool open = IsBrowserInitialized;
             IsBrowserInitialized = false;
+            var form = TopLevelControl as Form;
+            if (open && form != null && form.IsHandleCreated && !form.IsDisposed && !form.Disposing)
+            {
+                form.BeginInvoke((Action)(() =>
+                {
+                    if (!form.IsDisposed && form.Visible)
+                    {
+                        form.Close();
+                    }
+                }));
+            }
         }
 
         protected override void OnHandleCreated(EventArgs e)

@@ -18,7 +18,7 @@ namespace CefSharp
         void ShowDevTools();
 
         /// <summary>
-        /// Ends the browser: IsBrowserInitialized turns false.
+        /// Ends the browser: IsBrowserInitialized turns false and the form that hosts it closes.
         /// </summary>
         void CloseBrowser(bool forceClose);
     }

@@ -199,22 +199,20 @@ namespace lanrilin.Tests
         }
 
         [Fact]
-        public void CloseMainFormClosesTheSecondScreenAndTheBrowser()
+        public void CloseSecondScreenClosesItsWindow()
         {
-            Notify external = program.External;
-            external.hideControlBox();
-            external.CloseMainForm();
-            ProgramFixture.Wait(() => App.browserShowObj.browser == null && App.browserBackObj == null);
-            Assert.True(App.frmShow.ControlBox);
-            // Back to the state the other tests need: a main browser and a second screen, as Showform makes them.
+            Form back = App.frmBack;
+            ProgramFixture.Wait(() => back.Visible);
+            program.External.closeSecondScreen();
+            Assert.Null(App.browserBackObj);
+            ProgramFixture.Wait(() => back.IsDisposed);
+            // Back to the state the other tests need: a second screen, as Showform makes it.
             App.frmShow.Invoke(new Action(() =>
             {
-                App.frmShow.Controls.Add(App.init(App.frmShow));
-                App.frmBack.Close();
                 App.frmBack = new FormBack(App.secondaryScreen);
                 App.frmBack.Show();
             }));
-            ProgramFixture.Wait(() => App.browserShowObj.browser.IsBrowserInitialized && App.browserBackObj != null);
+            ProgramFixture.Wait(() => App.browserBackObj != null);
         }
 
         void SetUser(string token, string uid, string sid)

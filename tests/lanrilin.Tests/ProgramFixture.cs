@@ -10,30 +10,50 @@ using CefSharp;
 using lanrilin.Browser;
 using lanrilin.Controls;
 using Xunit;
+using Xunit.Abstractions;
+
+[assembly: TestCollectionOrderer("lanrilin.Tests.LastCollectionOrderer", "lanrilin.Tests")]
 
 namespace lanrilin.Tests
 {
     [CollectionDefinition("program")]
     public class ProgramCollection : ICollectionFixture<ProgramFixture> { }
 
+    /// <summary>Runs after "program" (see <see cref="LastCollectionOrderer"/>), on the same program: it ends it.</summary>
+    [CollectionDefinition("program end")]
+    public class ProgramEndCollection : ICollectionFixture<ProgramFixture> { }
+
+    public class LastCollectionOrderer : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections) =>
+            collections.OrderBy(c => c.DisplayName == "program end");
+    }
+
     /// <summary>
     /// Starts lanrilin.exe's own entry point once, on its own UI thread, and plays the page: it takes the objects that the
     /// main browser binds by name and calls them, and reads the scripts that the program sends to the page.
     /// </summary>
-    public class ProgramFixture : IDisposable
+    public class ProgramFixture
     {
         public static readonly string Dir = AppDomain.CurrentDomain.BaseDirectory;
         public static readonly string BackendData = Environment.GetEnvironmentVariable("LANRILIN_BACKEND_DATA") ?? "/tmp/lanrilin/backend";
-        public readonly ScriptLog Scripts = ScriptLog.Install();
+        static readonly ScriptLog scripts = ScriptLog.Install();
+        /// <summary>The thread that runs the entry point; it ends when the program does.</summary>
+        public static Thread EntryThread;
 
         public ProgramFixture()
         {
-            File.Delete(SQLiteHelper.FullPath);
-            var thread = new Thread(() => typeof(App).Assembly.EntryPoint.Invoke(null, null)) { IsBackground = true };
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
+            if (EntryThread == null)
+            {
+                File.Delete(SQLiteHelper.FullPath);
+                EntryThread = new Thread(() => typeof(App).Assembly.EntryPoint.Invoke(null, null)) { IsBackground = true };
+                EntryThread.SetApartmentState(ApartmentState.STA);
+                EntryThread.Start();
+            }
             Wait(() => App.browserShowObj != null && App.browserShowObj.browser.IsBrowserInitialized, 120);
         }
+
+        public ScriptLog Scripts => scripts;
 
         public Notify External => (Notify)App.browserShowObj.browser.JavascriptObjectRepository.GetBoundObject("external");
 
@@ -47,11 +67,6 @@ namespace lanrilin.Tests
                 if (DateTime.Now > end) throw new TimeoutException("condition not met in " + seconds + "s");
                 Thread.Sleep(100);
             }
-        }
-
-        public void Dispose()
-        {
-            try { App.frmShow.Invoke(new Action(() => App.frmShow.Close())); } catch (Exception) { }
         }
     }
 

@@ -34,4 +34,22 @@ namespace lanrilin.Tests
             Assert.Equal(0, App.frmShow.Controls.GetChildIndex(panel));
         }
     }
+
+    [Collection("program end")]
+    public class EndTests
+    {
+        readonly ProgramFixture program;
+
+        public EndTests(ProgramFixture program) { this.program = program; }
+
+        [Fact]
+        public void CloseMainFormEndsTheProgram()
+        {
+            program.External.hideControlBox();
+            program.External.CloseMainForm();
+            Assert.True(ProgramFixture.EntryThread.Join(20000), "the entry point did not return");
+            Assert.True(App.frmShow.ControlBox);
+            Assert.Null(App.browserBackObj);
+        }
+    }
 }

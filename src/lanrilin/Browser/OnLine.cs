@@ -35,7 +35,6 @@ namespace lanrilin.Browser
                 _instanceBrowser.ExecuteScriptAsync("localStorage.clear()");
                 ((System.ComponentModel.Component)_instanceBrowser).Dispose();
                 App.frmOnLine = null;
-                _instanceMainForm.InvokeOnUiThreadIfRequired(() => _instanceMainForm.Close());
             }
             catch (Exception ex)
             {
