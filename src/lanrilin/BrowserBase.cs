@@ -25,11 +25,11 @@ namespace lanrilin
             this.mainform = form;
             var setting = new BrowserSettings
             {
-                FileAccessFromFileUrls = CefState.Enabled,
-                UniversalAccessFromFileUrls = CefState.Enabled,
+                FileAccessFromFileUrls = CefState.Disabled,
+                UniversalAccessFromFileUrls = CefState.Disabled,
                 DefaultEncoding = "UTF-8"
             };
-            setting.WebSecurity = CefState.Disabled;
+            setting.WebSecurity = CefState.Enabled;
             this.browser = new ChromiumWebBrowser(address);
             this.browser.Dock = DockStyle.Fill;
             this.browser.BrowserSettings = setting;
