@@ -117,7 +117,7 @@ namespace lanrilin
             var json = JsonConvert.SerializeObject(data);
             this.RunJS("makeHtml(" + json + ");");
             var items = JsonConvert.DeserializeObject<Dictionary<string, object>>(json);
-            if (items["screen2ShowList"] == null)
+            if (!items.ContainsKey("screen2ShowList") || items["screen2ShowList"] == null)
             {
                 this.switchwindow(0);
             }

@@ -38,6 +38,9 @@ namespace lanrilin.Tests
             Assert.Equal("0", JArray.Parse(sqlite.ExecuteQuery("select count(*) n from plugin_test where id=4"))[0]["n"].ToString());
             Assert.ThrowsAny<Exception>(() => sqlite.ExecuteQuery("select * from nowhere", null, fail));
             Assert.NotNull(JObject.Parse((string)fail.Next()[0])["code"]);
+            // a message that quotes the statement still reaches the page as JSON
+            Assert.ThrowsAny<Exception>(() => sqlite.ExecuteQuery("selec 1", null, fail));
+            Assert.Contains("\"selec\"", (string)JObject.Parse((string)fail.Next()[0])["message"]);
             Assert.Equal(1, sqlite.ExecuteSqlBatch_sqls("  ", ok));
             Assert.Equal(1, ok.Next()[0]);
             sqlite.ExecuteSql("drop table plugin_test");
@@ -98,6 +101,10 @@ namespace lanrilin.Tests
             program.Scripts.WaitFor(from, "screen2.html", "makeHtml(", "cola");
             ProgramFixture.Wait(() => !split.Panel2Collapsed);
             program.External.reloadScreen2(new { screen2ShowList = (object)null });
+            ProgramFixture.Wait(() => split.Panel2Collapsed);
+            program.External.reloadScreen2(new { screen2ShowList = new[] { new { name = "cola" } } });
+            ProgramFixture.Wait(() => !split.Panel2Collapsed);
+            program.External.reloadScreen2(new { });
             ProgramFixture.Wait(() => split.Panel2Collapsed);
         }
 

@@ -220,7 +220,7 @@ namespace lanrilin.Browser
                     Log.WriterNormalLog("clearVIPData:start");
                     result = Utils.SendPost(getApiUrl("vipurl") + "/vip/clearData", "{\"systemName\": \"zhangguizhinang\"}");
                     jobj = JObject.Parse(result);
-                    json = ((object)jobj.GetValue("code")).ToString();
+                    json = jobj.GetValue("code")?.ToString();
                     if (!jobj.ContainsKey("code") || !((object)jobj.GetValue("code")).ToString().Equals("0"))
                     {
                         Log.WriterNormalLog(jobj.ToString());
@@ -366,7 +366,8 @@ namespace lanrilin.Browser
                 }
                 string imageName = type + ".png";
                 string savePath = Path.Combine(workDir, imageName);
-                Image img = new Bitmap(filebase64.Substring(filebase64.IndexOf(",") + 1).Base64StringToImage());
+                using Image decoded = filebase64.Substring(filebase64.IndexOf(",") + 1).Base64StringToImage();
+                using Image img = new Bitmap(decoded);
                 if (File.Exists(savePath))
                 {
                     File.Delete(savePath);
@@ -524,7 +525,7 @@ namespace lanrilin.Browser
         {
             try
             {
-                System.IO.Ports.SerialPort printer = new System.IO.Ports.SerialPort();
+                using System.IO.Ports.SerialPort printer = new System.IO.Ports.SerialPort();
                 printer.PortName = _spPortName;
                 printer.BaudRate = _spBaudRate;
                 printer.StopBits = _spStopBits;
@@ -861,7 +862,7 @@ namespace lanrilin.Browser
             }
             catch (Exception ex)
             {
-                results = "{\"code\":\"" + ex.HResult + "\",\"message\":\"" + ex.Message + "\"}";
+                results = "{\"code\":\"" + ex.HResult + "\",\"message\":" + JsonConvert.ToString(ex.Message) + "}";
                 //使signalr对象监控不到信息
                 results = results.Replace("\r\n", "");
                 if (errorBack != null)

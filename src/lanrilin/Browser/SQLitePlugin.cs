@@ -1,4 +1,5 @@
 using CefSharp;
+using Newtonsoft.Json;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -31,7 +32,7 @@ namespace lanrilin.Browser
             }
             catch (Exception ex)
             {
-                results = "{\"code\":\"" + ex.HResult + "\",\"message\":\"" + ex.Message + "\"}";
+                results = "{\"code\":\"" + ex.HResult + "\",\"message\":" + JsonConvert.ToString(ex.Message) + "}";
                 //javascript无法接受换行，这里需要去除换行
                 results = results.Replace("\r\n", "");
                 if (errorBack != null)
@@ -76,7 +77,7 @@ namespace lanrilin.Browser
                     {
                         using (errorBack)
                         {
-                            var results = "{\"code\":\"" + ex.HResult + "\",\"message\":\"" + ex.Message + "\"}";
+                            var results = "{\"code\":\"" + ex.HResult + "\",\"message\":" + JsonConvert.ToString(ex.Message) + "}";
                             //javascript无法接受换行，这里需要去除换行
                             results = results.Replace("\r\n", "");
                             await errorBack.ExecuteAsync(results);
@@ -117,7 +118,7 @@ namespace lanrilin.Browser
             {
                 sqls = sqls.Substring(0, sqls.Length - 1);
             }
-            var sqlList = sqls.Split(';').ToList();
+            var sqlList = new System.Collections.Generic.List<string> { sqls };
             return ExecuteSqlBatch(sqlList, successback, errorBack);
         }
 
@@ -157,7 +158,7 @@ namespace lanrilin.Browser
                     {
                         using (errorBack)
                         {
-                            var results = "{\"code\":\"" + ex.HResult + "\",\"message\":\"" + ex.Message + "\"}";
+                            var results = "{\"code\":\"" + ex.HResult + "\",\"message\":" + JsonConvert.ToString(ex.Message) + "}";
                             //javascript无法接受换行，这里需要去除换行
                             results = results.Replace("\r\n", "");
                             await errorBack.ExecuteAsync(results);
