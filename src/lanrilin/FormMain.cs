@@ -100,16 +100,16 @@ namespace lanrilin
                 {
                     string yxsdkPath = string.Format("{0}\\YxfSdk.WindowsForm.dll", Application.StartupPath);
                     string logPath = string.Format("{0}\\log", Application.StartupPath);
-                    if (Directory.Exists(logPath))
-                    {
-                        Directory.Delete(logPath, true);
-                    }
-                    if (File.Exists(yxsdkPath))
-                    {
-                        File.Delete(yxsdkPath);
-                    }
                     if (AutoUpdater.DownloadUpdate(args))
                     {
+                        if (Directory.Exists(logPath))
+                        {
+                            Directory.Delete(logPath, true);
+                        }
+                        if (File.Exists(yxsdkPath))
+                        {
+                            File.Delete(yxsdkPath);
+                        }
                         Application.Exit();
                         return;
                     }
@@ -137,6 +137,7 @@ namespace lanrilin
                 });
             } catch(Exception e) {
                 Log.WriterExceptionLog(e.Message);
+                MessageBox.Show(e.Message);
             }
         }
 

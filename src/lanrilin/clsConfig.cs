@@ -79,11 +79,11 @@ namespace lanrilin
             try
             {
                 Uri urlTest = new Uri(fileUrl);
-                WebClient webClient = new WebClient();
+                using WebClient webClient = new WebClient();
                 webClient.Proxy.Credentials = CredentialCache.DefaultCredentials;
-                Stream stream = new MemoryStream(webClient.DownloadData(urlTest));
+                using Stream stream = new MemoryStream(webClient.DownloadData(urlTest));
                 XmlSerializer xr = new XmlSerializer(typeof(Config));
-                XmlTextReader reader = new XmlTextReader(stream);
+                using XmlTextReader reader = new XmlTextReader(stream);
                 reader.XmlResolver = null;
                 var itemP = (Config)xr.Deserialize(reader);
                 if (!String.IsNullOrEmpty(itemP.parms))
