@@ -213,13 +213,14 @@ namespace lanrilin.Controls
             foreach (DataRow dr in ut.Rows)
             {
                 string sql = dr["sql"].ToString();
-                if (!string.IsNullOrEmpty(sql)) ExecuteNonQuery(sql);
+                if (!string.IsNullOrEmpty(sql)) extraSql.Add(sql);
             }
 
-            // The version is written last. If any upgrade step throws, the stored version stays
-            // old and the whole upgrade runs again on the next start, so every step must tolerate
-            // being repeated.
-            ExecuteNonQuery(string.Format("replace into settings (key, value, remark) values ('version', '{0}', '版本号')", Configs.Version));
+            // The version is written last, in the same transaction as every upgrade step. If any
+            // step throws, all are rolled back and the stored version stays old, so the whole
+            // upgrade runs again on the next start.
+            extraSql.Add(string.Format("replace into settings (key, value, remark) values ('version', '{0}', '版本号')", Configs.Version));
+            ExecuteNonQueryBatch(extraSql);
         }
 
         private static List<string> getOldVersion(string preversion)
@@ -575,10 +576,8 @@ namespace lanrilin.Controls
                         ""reduce"":[{""number"":""0.5""},{""number"":""1""},{""number"":""5""},{""number"":""10""}]}';");
             }
 
-            // All steps run in one transaction. If any statement fails, everything is rolled back
-            // and the exception propagates, so a partly applied upgrade is never kept.
-            ExecuteNonQueryBatch(extraSql);
-
+            // UpdateData runs these steps in one transaction with the upgradelist rows and the
+            // version, so a partly applied upgrade is never kept.
             return extraSql;
         }
 
@@ -735,8 +734,9 @@ namespace lanrilin.Controls
                         {
                             Log.WriterExceptionLog(e.Message);
 
-                            // The rollback undoes every statement in the batch, and the rethrow
-                            // lets callers such as UpdateData stop before writing the version.
+                            // The rollback undoes every statement in the batch, such as the
+                            // version that UpdateData writes with its steps, and the caller gets
+                            // the exception.
                             trans.Rollback();
 
                             throw;
