@@ -281,7 +281,7 @@ namespace lanrilin.Controls
         void PlayImage(ADItem item)
         {
             var path = System.IO.Path.Combine(Configs.CacheDir, item.Url.Remove(0, item.Url.LastIndexOf("/") + 1));
-             webBrowser1.Navigate(Application.StartupPath + "\\advert\\cache\\template_1.html");
+            webBrowser1.Navigate(path);
         }
 
         #region '<<< Windows 窗体设计器生成的代码>>>'
@@ -306,6 +306,7 @@ namespace lanrilin.Controls
             {
                 components.Dispose();
             }
+            if (disposing) _timer.Dispose();
             base.Dispose(disposing);
         }
 

@@ -306,6 +306,7 @@ namespace lanrilin.Controls
             {
                 components.Dispose();
             }
+            if (disposing) _timer.Dispose();
             base.Dispose(disposing);
         }
 

@@ -220,6 +220,7 @@ namespace lanrilin.Controls
                         client.MqttMsgSubscribed -= ClientMqttMsgSubscribed;
                         client.ConnectionClosed -= ClientConnectionClosed;
 
+                        Disconnect();
                         isconnected = false;
                         client = null;
                     }

@@ -90,7 +90,7 @@ namespace lanrilin.Controls
                         {
                             string Driver = AdapterType + item.Id + "\\Connection";
                             // Opened read-only. An adapter without this key is skipped.
-                            Microsoft.Win32.RegistryKey HardWare = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Driver, false);
+                            using Microsoft.Win32.RegistryKey HardWare = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Driver, false);
                             if (HardWare != null)
                             {
                                 string Pnp = HardWare.GetValue("PnpInstanceID", "").ToString();

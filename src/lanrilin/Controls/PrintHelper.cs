@@ -46,9 +46,9 @@ namespace lanrilin.Controls
                 }
 
                 pr.NewRow();
+                System.Drawing.Bitmap image = null;
                 if (!string.IsNullOrEmpty(item.code))
                 {
-                    System.Drawing.Bitmap image = null;
                     try
                     {
                         // On failure this falls back to CODE_128. If the fallback also throws, the
@@ -87,6 +87,7 @@ namespace lanrilin.Controls
                 }
                 pr.NewRow();
                 pr.Finish();
+                if (image != null) image.Dispose();
             }
         }
     }

@@ -98,11 +98,11 @@ namespace lanrilin.Controls
             try
             {
                 // rf_usbinit runs on every call, even when polling is already running, and icdev
-                // takes the new result. A result of 0 is treated as failure.
+                // takes the new result. A result of 0 or less is treated as failure.
                 icdev = rf_usbinit();
                 // A second call, or a failed open, returns without running action or starting a
                 // second loop.
-                if (launch || icdev == 0) return;
+                if (launch || icdev <= 0) return;
                 launch = true;
                 // action runs once, before polling starts, and only after the device opened. If it
                 // throws, launch stays true and no loop starts.

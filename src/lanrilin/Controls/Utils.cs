@@ -1,3 +1,4 @@
+using Newtonsoft.Json;
 using System;
 using System.Data;
 using System.Drawing.Printing;
@@ -61,7 +62,7 @@ namespace lanrilin.Controls
 
             try
             {
-                var httpWebResponse = webRequest.GetResponse() as HttpWebResponse;
+                using var httpWebResponse = webRequest.GetResponse() as HttpWebResponse;
                 if (httpWebResponse.StatusCode == HttpStatusCode.OK)
                 {
                     result = true;
@@ -182,7 +183,7 @@ namespace lanrilin.Controls
             }
             catch (Exception ex)
             {
-                result = "{code:\"-1\",msg:\"" + ex.Message + "\"}";
+                result = "{code:\"-1\",msg:" + JsonConvert.ToString(ex.Message) + "}";
                 Console.WriteLine("发送POST请求出现异常：" + ex.Message);
             }
             return result;
