@@ -1,7 +1,6 @@
 using CefSharp;
 using Newtonsoft.Json;
 using System;
-using System.Linq;
 using System.Threading.Tasks;
 using lanrilin.Controls;
 
