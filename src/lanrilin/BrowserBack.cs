@@ -68,13 +68,13 @@ namespace lanrilin
             if (priceisshow == 1)
             {
                 this.splitContainer.Panel2Collapsed = false;
-                int r = (int)((double)this.splitContainer.Height * 0.3) / 2;
+                int r = (int)(this.splitContainer.Height * 0.3) / 2;
                 this.splitContainer.Panel1.Padding = new Padding(0, r, 0, r);
             }
             else
             {
                 this.splitContainer.Panel2Collapsed = true;
-                this.splitContainer.Panel1.Padding = new Padding(0, 0, 0, 0); ;
+                this.splitContainer.Panel1.Padding = new Padding(0, 0, 0, 0);
 
             }
             this.splitContainer.Panel1.Refresh();

@@ -203,15 +203,15 @@ namespace lanrilin.Browser
                 }
                 string json = "";
                 JObject jobj = JObject.Parse(jsonSerial);
-                string islocalonly = ((object)jobj.GetValue("islocalonly")).ToString();
+                string islocalonly = jobj.GetValue("islocalonly").ToString();
                 if (islocalonly.Equals("0"))
                 {
                     Log.WriterNormalLog("clearPOSData:start");
-                    string vscode = ((object)jobj.GetValue("vscode")).ToString();
+                    string vscode = jobj.GetValue("vscode").ToString();
                     string param = "{\"vscode\":\"" + vscode + "\"}";
                     string result = Utils.SendPost(getApiUrl("posurl") + "/clear/data", param);
                     jobj = JObject.Parse(result);
-                    if (!jobj.ContainsKey("code") || !((object)jobj.GetValue("code")).ToString().Equals("0"))
+                    if (!jobj.ContainsKey("code") || !jobj.GetValue("code").ToString().Equals("0"))
                     {
                         Log.WriterNormalLog(jobj.ToString());
                         if (onfail != null) onfail.ExecuteAsync(jobj.ToString());
@@ -221,7 +221,7 @@ namespace lanrilin.Browser
                     result = Utils.SendPost(getApiUrl("vipurl") + "/vip/clearData", "{\"systemName\": \"zhangguizhinang\"}");
                     jobj = JObject.Parse(result);
                     json = jobj.GetValue("code")?.ToString();
-                    if (!jobj.ContainsKey("code") || !((object)jobj.GetValue("code")).ToString().Equals("0"))
+                    if (!jobj.ContainsKey("code") || !jobj.GetValue("code").ToString().Equals("0"))
                     {
                         Log.WriterNormalLog(jobj.ToString());
                         if (onfail != null) onfail.ExecuteAsync(jobj.ToString());
@@ -640,21 +640,21 @@ namespace lanrilin.Browser
                 }
                 string jsonText = JsonConvert.SerializeObject(param);
                 JObject jobj = JObject.Parse(jsonText);
-                if (((object)jobj["exec"]).ToString() == "open" && !string.IsNullOrEmpty(((object)jobj["scaleName"]).ToString()))
+                if (jobj["exec"].ToString() == "open" && !string.IsNullOrEmpty(jobj["scaleName"].ToString()))
                 {
                     if (_rs232 != null)
                     {
                         _rs232.ClosePort();
                         _rs232 = null;
                     }
-                    string spPortName = System.Convert.ToString(((object)jobj["port"]).ToString());
-                    int spBaudRate = System.Convert.ToInt32(((object)jobj["baudrate"]).ToString());
-                    int _spDataBits = System.Convert.ToInt32(((object)jobj["databits"]).ToString());
-                    Parity spParity = (Parity)int.Parse(((object)jobj["parity"]).ToString());
-                    StopBits _spStopBits = (StopBits)int.Parse(((object)jobj["stopBits"]).ToString()); 
-                    string scaleName = System.Convert.ToString(((object)jobj["scaleName"]).ToString());
+                    string spPortName = jobj["port"].ToString();
+                    int spBaudRate = System.Convert.ToInt32(jobj["baudrate"].ToString());
+                    int _spDataBits = System.Convert.ToInt32(jobj["databits"].ToString());
+                    Parity spParity = (Parity)int.Parse(jobj["parity"].ToString());
+                    StopBits _spStopBits = (StopBits)int.Parse(jobj["stopBits"].ToString()); 
+                    string scaleName = jobj["scaleName"].ToString();
                     _rs232 = new RS232(spPortName, spBaudRate, _spDataBits, spParity, _spStopBits, scaleName);
-                    _rs232.Script = ((object)jobj["script"]).ToString();
+                    _rs232.Script = jobj["script"].ToString();
                     _rs232.ExecuteResponse += new ExecuteResponseHandle(Rs232_ExecuteResponseAsync);
                 }
                 else
@@ -712,20 +712,20 @@ namespace lanrilin.Browser
                 }
                 string jsonText = JsonConvert.SerializeObject(param);
                 JObject jobj = JObject.Parse(jsonText);
-                string spPortName = System.Convert.ToString(((object)jobj["port"]).ToString());
-                int spBaudRate = System.Convert.ToInt32(((object)jobj["baudrate"]).ToString());
-                int _spDataBits = System.Convert.ToInt32(((object)jobj["databits"]).ToString());
-                string _spStopBits = ((object)jobj["stopBits"]).ToString();
+                string spPortName = jobj["port"].ToString();
+                int spBaudRate = System.Convert.ToInt32(jobj["baudrate"].ToString());
+                int _spDataBits = System.Convert.ToInt32(jobj["databits"].ToString());
+                string _spStopBits = jobj["stopBits"].ToString();
 
                 CustomerDisplay customerDisplay = new CustomerDisplay(spPortName, spBaudRate, _spStopBits, _spDataBits);
-                if (((object)jobj["displaytype"]) != null)
+                if (jobj["displaytype"] != null)
                 {
-                    customerDisplay.DispiayType = (CustomerDispiayType)System.Convert.ToInt32(((object)jobj["displaytype"]).ToString());
+                    customerDisplay.DispiayType = (CustomerDispiayType)System.Convert.ToInt32(jobj["displaytype"].ToString());
                 }
                 string displaydata = "";
-                if (((object)jobj["displaydata"]) != null)
+                if (jobj["displaydata"] != null)
                 {
-                    displaydata = ((object)jobj["displaydata"]).ToString();
+                    displaydata = jobj["displaydata"].ToString();
                 }
                 customerDisplay.DisplayData(displaydata);
                 if (funsuccess != null)

@@ -33,7 +33,7 @@ namespace lanrilin.Browser
             try
             {
                 _instanceBrowser.ExecuteScriptAsync("localStorage.clear()");
-                ((System.ComponentModel.Component)_instanceBrowser).Dispose();
+                _instanceBrowser.Dispose();
                 App.frmOnLine = null;
             }
             catch (Exception ex)
