@@ -23,14 +23,12 @@ namespace lanrilin
 
         public static void DoConsoleMessage(object sender, ConsoleMessageEventArgs e)
         {
-            string message = string.Format("{0} [{1}] {2} => {3}", e.Source, e.Level, e.Line, e.Message);
-            Log.WriterNormalLog(message);
+            Log.WriterNormalLog(string.Format("{0} [{1}] {2} => {3}", e.Source, e.Level, e.Line, e.Message));
         }
 
         public static void DoJavascriptMessage(object sender, JavascriptMessageReceivedEventArgs e)
         {
-            string message = string.Format("{0} => {1} {2}", e.Browser, e.Frame.Name, e.Message);
-            Log.WriterNormalLog(message);
+            Log.WriterNormalLog(string.Format("{0} => {1} {2}", e.Browser, e.Frame.Name, e.Message));
         }
     }
 }

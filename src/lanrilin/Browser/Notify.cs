@@ -176,8 +176,7 @@ namespace lanrilin.Browser
         {
             App.isClose = true;
             hideControlBox();
-            var data = App.browserShowObj.EvaluateScript("demo.$store.state.show.showTipsDialog=true;", TimeSpan.FromSeconds(3));
-            return data;
+            return App.browserShowObj.EvaluateScript("demo.$store.state.show.showTipsDialog=true;", TimeSpan.FromSeconds(3));
         }
 
         public void closeCancel()
@@ -201,7 +200,6 @@ namespace lanrilin.Browser
                 {
                     jsonSerial = JsonConvert.SerializeObject(jsonText);
                 }
-                string json = "";
                 JObject jobj = JObject.Parse(jsonSerial);
                 string islocalonly = jobj.GetValue("islocalonly").ToString();
                 if (islocalonly.Equals("0"))
@@ -220,7 +218,6 @@ namespace lanrilin.Browser
                     Log.WriterNormalLog("clearVIPData:start");
                     result = Utils.SendPost(getApiUrl("vipurl") + "/vip/clearData", "{\"systemName\": \"zhangguizhinang\"}");
                     jobj = JObject.Parse(result);
-                    json = jobj.GetValue("code")?.ToString();
                     if (!jobj.ContainsKey("code") || !jobj.GetValue("code").ToString().Equals("0"))
                     {
                         Log.WriterNormalLog(jobj.ToString());
@@ -615,7 +612,7 @@ namespace lanrilin.Browser
                 if (_rs232.Changed(data))
                 {
                     string script = string.Format(_rs232.Script, data);
-                    CefSharp.JavascriptResponse response = await App.browserShowObj.browser.GetBrowser().MainFrame.EvaluateScriptAsync(script);
+                    await App.browserShowObj.browser.GetBrowser().MainFrame.EvaluateScriptAsync(script);
                 }
             }
             catch (Exception ex)

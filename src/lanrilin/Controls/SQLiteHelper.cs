@@ -819,8 +819,7 @@ namespace lanrilin.Controls
             {
                 connection.Open();
 
-                DataTable tbl = connection.GetSchema("TABLES");
-                return tbl;
+                return connection.GetSchema("TABLES");
             }
         }
 

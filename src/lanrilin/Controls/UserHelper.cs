@@ -110,7 +110,6 @@ namespace lanrilin.Controls
                 MyResponseArray arr = JsonConvert.DeserializeObject<MyResponseArray>(jsonresult);
                 if (arr.code == 0 && arr.data != null && arr.data.Count > 0)
                 {
-                    string tag = "";
                     string tag0 = "";
                     string tag1 = "";
                     foreach (Dictionary<string, object> item in arr.data)
@@ -125,8 +124,7 @@ namespace lanrilin.Controls
                             tag1 = version;
                         }
                     }
-                    tag = String.IsNullOrEmpty(tag1) ? tag0 : tag1;
-                    return tag;
+                    return String.IsNullOrEmpty(tag1) ? tag0 : tag1;
                 }
             }catch(Exception ex)
             {

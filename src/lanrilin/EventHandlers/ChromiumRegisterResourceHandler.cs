@@ -11,8 +11,7 @@ namespace lanrilin.EventHandlers
         {
             try
             {
-                string html = Resources.Advert;
-                return String.Format(html, div);
+                return String.Format(Resources.Advert, div);
             }
             catch (Exception ex)
             {
@@ -24,8 +23,7 @@ namespace lanrilin.EventHandlers
         internal static string GetErrorPageHtml(string title, string message = "")
         {
             var baseImage = Resources.LogoImage.ToBase64();
-            var html = String.Format(Resources.ErrorPage, baseImage, title, message);
-            return html;
+            return String.Format(Resources.ErrorPage, baseImage, title, message);
         }
     }
 }

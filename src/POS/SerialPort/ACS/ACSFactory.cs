@@ -7,8 +7,7 @@ namespace POS.SerialPort.ACS
         public static BaseACS GetACS(string acsName)
         {
             Type type = Type.GetType(String.Format("POS.SerialPort.ACS.{0}",acsName));
-            var obj = System.Activator.CreateInstance(type);
-            return obj as BaseACS;
+            return System.Activator.CreateInstance(type) as BaseACS;
         }
     }
 }

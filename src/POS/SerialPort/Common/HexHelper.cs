@@ -12,8 +12,7 @@ namespace POS.SerialPort.Common
             StringBuilder builder = new StringBuilder();
             foreach (byte b in bytes)
                 builder.AppendFormat("{0:x2}", b) .Append(" ");
-            var result = builder.ToString();
-            return result;
+            return builder.ToString();
 
         }
         //Hex转中文
