@@ -39,12 +39,12 @@ namespace lanrilin
 
         public JavascriptResponse EvaluateScript(string script,TimeSpan timeout)
         {
-            JavascriptResponse task = null;
+            JavascriptResponse response = null;
             if (this.browser.IsBrowserInitialized && !this.browser.IsDisposed && !this.browser.Disposing)
             {
                 try
                 {
-                    task = this.browser.EvaluateScriptAsync(script, timeout).GetAwaiter().GetResult();
+                    response = this.browser.EvaluateScriptAsync(script, timeout).GetAwaiter().GetResult();
                 }
                 catch (Exception e)
                 {
@@ -53,7 +53,7 @@ namespace lanrilin
 
             }
 
-            return task;
+            return response;
         }
 
         public void RunJS(string jsCodeStr)

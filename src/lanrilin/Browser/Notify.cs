@@ -227,10 +227,10 @@ namespace lanrilin.Browser
                 }
 
                 Log.WriterNormalLog("clear data.db");
-                string fn_old = "data.db";
-                string file_new_old = SQLiteHelper.FullPath;
-                string file_new_bak = SQLiteHelper.directory + DateTime.Now.ToString("yyyyMMddHHmmssffff") + fn_old;
-                File.Move(file_new_old, file_new_bak);
+                string dbName = "data.db";
+                string dbPath = SQLiteHelper.FullPath;
+                string backupPath = SQLiteHelper.directory + DateTime.Now.ToString("yyyyMMddHHmmssffff") + dbName;
+                File.Move(dbPath, backupPath);
                 if (onsuccess != null)
                 {
                     onsuccess.ExecuteAsync("success");

@@ -18,7 +18,7 @@ namespace lanrilin.Controls
 
         Action<string> ReceivedMessage;
         Task task = null;
-        bool isDisposable = false;
+        bool isDisposed = false;
         bool isconnected;
         static MqttCore _instance;
         public static MqttCore Instance
@@ -48,12 +48,12 @@ namespace lanrilin.Controls
 
         private void WaiteConnect()
         {
-            while (!isDisposable)
+            while (!isDisposed)
             {
                 // The sleep comes first, so the first retry is ten minutes after start. Dispose is
                 // only noticed once the current sleep ends.
                 System.Threading.Thread.Sleep(10 * 60 * 1000);
-                if (!IsConnected && !isDisposable)
+                if (!IsConnected && !isDisposed)
                 {
                     NewConnect();
                 }
@@ -154,7 +154,7 @@ namespace lanrilin.Controls
             {
                 isconnected = false;
                 // After Dispose a failing connect is expected, so it is not logged.
-                if (isDisposable)
+                if (isDisposed)
                 {
                     return false;
                 }
@@ -261,7 +261,7 @@ namespace lanrilin.Controls
         {
             // This only marks the link as down. Reconnecting is left to the ten-minute loop.
             isconnected = false;
-            if (!isDisposable)
+            if (!isDisposed)
             {
                 Log.WriterNormalLog("MQTT连接中断,尝试重连");
                 if (!NetworkConnection.IsConnected)
@@ -310,7 +310,7 @@ namespace lanrilin.Controls
         public void Dispose()
         {
             // Set first so the retry loop stops and connect failures during shutdown go unlogged.
-            isDisposable = true;
+            isDisposed = true;
             System.Net.NetworkInformation.NetworkChange.NetworkAvailabilityChanged -= NetworkChangeNetworkAvailabilityChanged;
             System.Net.NetworkInformation.NetworkChange.NetworkAddressChanged -= NetworkChangeNetworkAddressChanged;
             if (client != null)

@@ -14,12 +14,12 @@ namespace POS.SerialPort.ACS
             try
             {
                 //由于部分电子秤读取重量较慢，需要加if语句过滤
-                var mPortTJZH = (System.IO.Ports.SerialPort)sender;//读取重量
-                if (mPortTJZH == null || !mPortTJZH.IsOpen)  { return; }
+                var port = (System.IO.Ports.SerialPort)sender;//读取重量
+                if (port == null || !port.IsOpen)  { return; }
                 System.Threading.Thread.Sleep(50);
-                int n = mPortTJZH.BytesToRead;  // 串口收到缓冲区中的字节数
+                int n = port.BytesToRead;  // 串口收到缓冲区中的字节数
                 byte[] buf = new byte[n];
-                mPortTJZH.Read(buf, 0, n);
+                port.Read(buf, 0, n);
                 var str = HexHelper.ByteToHexStr(buf);//转换为十六进制字符串
                 var arr = str.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 if (arr.Length==16)
