@@ -201,7 +201,7 @@ namespace lanrilin.Controls
                 {
                     if (items.Count > 0)
                     {
-                        if (items[index].MaterialType == "VDO" || items[index].MaterialType == "IMG")
+                        if (items[index].MaterialType == SlotTypes.VDO || items[index].MaterialType == SlotTypes.IMG)
                         {
                             // 检测文件是否OK
                             if (!FileManager.Instance.IsFileExist(items[index]))
@@ -262,7 +262,7 @@ namespace lanrilin.Controls
                 // 检测文件是否OK
                 if (FileManager.Instance.IsFileExist(item))
                 {
-                    if (item.MaterialType.Equals("IMG"))
+                    if (item.MaterialType.Equals(SlotTypes.IMG))
                     {
                         PlayImage(item);
                     }
